@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using RALTAVIK.Base;
 using Aspose.Words;
 using Aspose.Words.Tables;
-using Aspose.Words.Lists;
 using System.Collections;
 using System.Data;
 using System.Collections.Generic;
@@ -174,11 +173,11 @@ namespace DealOffice
             {
                 string strRanges = GetIniKeys("Tables", "钻孔编号", m_strWordIni, "");
                 string[] arryTitles = strRanges.Split(',');
-                // The template holds 26 borehole rows. One copy of the first row of the fourth
-                // table (index 3) is added for each borehole over 26.
+                // The template holds 26 borehole rows. One copy of the first row of the table that
+                // is filled below (index 0) is added for each borehole over 26.
                 if (arryTitles.GetLength(0) > 26)
                 {
-                    Aspose.Words.Tables.Table tableTemp = (Aspose.Words.Tables.Table)doc.GetChild(NodeType.Table, 3, true);
+                    Aspose.Words.Tables.Table tableTemp = (Aspose.Words.Tables.Table)doc.GetChild(NodeType.Table, 0, true);
                     for (int i = 0; i < arryTitles.GetLength(0) - 26; i++)
                     {
                         //Clone the first row and insert the copy after it
@@ -342,7 +341,7 @@ namespace DealOffice
                         return false;
                     }
                     //如果模板表格高度比数据小添加模板表格
-                    if (nRow >= heihgt)
+                    if (nRow + lOffsetRow > heihgt)
                     {
                         Aspose.Words.Tables.Table tableTemp = (Aspose.Words.Tables.Table)doc.GetChild(NodeType.Table, 0, true);
                         // Clones the [SP] row after itself so that the rows from the insertion
