@@ -292,8 +292,8 @@ namespace Aspose.Words
         }
 
         /// <summary>
-        /// Fills each table of contents with the text of the headings 1 to 3. Page numbers need a
-        /// layout engine, so those are left for Word to update.
+        /// Fills each table of contents with the text of the headings 1 to 3 that have any. Page
+        /// numbers need a layout engine, so those are left for Word to update.
         /// </summary>
         public void UpdateFields()
         {
@@ -317,7 +317,7 @@ namespace Aspose.Words
                 foreach (W.Paragraph heading in E.Descendants<W.Paragraph>().ToList())
                 {
                     int level = HeadingLevel(heading);
-                    if (level >= 1 && level <= 3)
+                    if (level >= 1 && level <= 3 && Range.TextOf(heading).Length > 0)
                         last.InsertBeforeSelf(new W.Paragraph(new W.ParagraphProperties(new W.ParagraphStyleId { Val = "TOC" + level }),
                             new W.Run(new W.Text(Range.TextOf(heading)) { Space = SpaceProcessingModeValues.Preserve })));
                 }
