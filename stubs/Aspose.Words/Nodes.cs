@@ -490,11 +490,12 @@ namespace Aspose.Words
             Section previous = Node.Wrap(section.E.PreviousSibling()) as Section;
             if (previous == null)
                 return;
-            foreach (HeaderFooter own in this)
-                if (isLinkToPrevious)
-                    own.Remove();
             if (isLinkToPrevious)
+            {
+                foreach (HeaderFooter own in this)
+                    own.Remove();
                 return;
+            }
             foreach (HeaderFooter inherited in previous.HeadersFooters)
             {
                 if (!this.Any(h => h.E.LocalName == inherited.E.LocalName && h.Kind == inherited.Kind))
