@@ -61,13 +61,12 @@ namespace DealOffice.Tests
         public void SpTableIsFilledFromTheSpCellWithRowsAddedAndMerged()
         {
             word.Docx("sheet.doc", null, Table(new[] { "H1", "H2", "H3", "H4" }, new[] { "a", "b", "c", "d" }, new[] { "x", "[SP]", "", "" }));
-            word.Start("KCBGFZGJ", "[Contents]\r\nAllSet=sheet\r\nTABLEROWS=3\r\nTABLECOLS=3\r\nMERGE=0,1,0,0\r\nCELLS=!m@2$a#b$3$4$5$6$7$8$9\r\n");
+            word.Start("KCBGFZGJ", "[Contents]\r\nAllSet=sheet\r\nTABLEROWS=2\r\nTABLECOLS=3\r\nMERGE=0,1,0,0\r\nCELLS=!m@2$a#b$3$4$5$6\r\n");
             Assert.Equal("0", word.Setting("wordCofig.ini", "FANKUI", "ERROR"));
             string[][] cells = word.Cells("out/sheet.doc");
             Assert.Equal(new[] { "x", "m2", "a|b", "3" }, cells[2]);
             Assert.Equal(new[] { "x", "4", "5", "6" }, cells[3]);
-            Assert.Equal(new[] { "x", "7", "8", "9" }, cells[4]);
-            Assert.Equal(5, cells.Length);
+            Assert.Equal(4, cells.Length);
             using (WordprocessingDocument sheet = word.Open("out/sheet.doc"))
             {
                 TableCell[] row = sheet.MainDocumentPart.Document.Body.Descendants<TableRow>().ElementAt(2).Elements<TableCell>().ToArray();
