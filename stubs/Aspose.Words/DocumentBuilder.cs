@@ -230,12 +230,18 @@ namespace Aspose.Words
             section.E.InsertAfterSelf(next);
         }
 
+        /// <summary>Writes a field's begin mark, its code and the mark before its result.</summary>
+        private void BeginField(string code)
+        {
+            Insert(NewRun(new W.FieldChar { FieldCharType = W.FieldCharValues.Begin }));
+            Insert(NewRun(new W.FieldCode(code) { Space = SpaceProcessingModeValues.Preserve }));
+            Insert(NewRun(new W.FieldChar { FieldCharType = W.FieldCharValues.Separate }));
+        }
+
         /// <summary>Inserts a field at the cursor; its result is fieldValue until Word updates it.</summary>
         public void InsertField(string fieldCode, string fieldValue)
         {
-            Insert(NewRun(new W.FieldChar { FieldCharType = W.FieldCharValues.Begin }));
-            Insert(NewRun(new W.FieldCode(" " + fieldCode + " ") { Space = SpaceProcessingModeValues.Preserve }));
-            Insert(NewRun(new W.FieldChar { FieldCharType = W.FieldCharValues.Separate }));
+            BeginField(" " + fieldCode + " ");
             if (!string.IsNullOrEmpty(fieldValue))
                 Insert(NewRun(new W.Text(fieldValue)));
             Insert(NewRun(new W.FieldChar { FieldCharType = W.FieldCharValues.End }));
@@ -244,9 +250,7 @@ namespace Aspose.Words
         /// <summary>A TOC field in paragraphs of its own; Document.UpdateFields fills in its entries.</summary>
         public void InsertTableOfContents(string switches)
         {
-            Insert(NewRun(new W.FieldChar { FieldCharType = W.FieldCharValues.Begin }));
-            Insert(NewRun(new W.FieldCode("TOC " + switches) { Space = SpaceProcessingModeValues.Preserve }));
-            Insert(NewRun(new W.FieldChar { FieldCharType = W.FieldCharValues.Separate }));
+            BeginField("TOC " + switches);
             BreakParagraph();
             Insert(NewRun(new W.FieldChar { FieldCharType = W.FieldCharValues.End }));
             BreakParagraph();
