@@ -411,7 +411,7 @@ namespace Aspose.Words
                     ? s.StyleId == id.Val.Value
                     : s.Type != null && s.Type.Value == W.StyleValues.Paragraph && s.Default != null && s.Default.Value);
                 if (style == null)
-                    style = document.Styles.AppendChild(new W.Style(new W.StyleName { Val = "Normal" }) { Type = W.StyleValues.Paragraph, Default = true, StyleId = "Normal" });
+                    style = document.Styles.AppendChild(Document.NormalStyle());
                 return new Style(style);
             }
         }

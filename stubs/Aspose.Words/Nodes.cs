@@ -102,11 +102,16 @@ namespace Aspose.Words
             return Wrap(copy);
         }
 
+        /// <summary>The node itself when it is a paragraph, else the paragraphs inside it.</summary>
+        internal IEnumerable<W.Paragraph> Paragraphs
+        {
+            get { return E is W.Paragraph ? new[] { (W.Paragraph)E } : E.Descendants<W.Paragraph>(); }
+        }
+
         /// <summary>The text of the node, each paragraph ended by "\r\n".</summary>
         public string ToTxt()
         {
-            IEnumerable<W.Paragraph> paragraphs = E is W.Paragraph ? new[] { (W.Paragraph)E } : E.Descendants<W.Paragraph>();
-            return string.Concat(paragraphs.Select(p => Range.TextOf(p) + "\r\n"));
+            return string.Concat(Paragraphs.Select(p => Range.TextOf(p) + "\r\n"));
         }
     }
 
@@ -211,10 +216,7 @@ namespace Aspose.Words
 
         public Document() : base(new OpenXmlUnknownElement("s", "doc", StubNamespace), NodeType.Document)
         {
-            Styles = new W.Styles(new W.Style(new W.StyleName { Val = "Normal" }, new W.PrimaryStyle())
-            {
-                Type = W.StyleValues.Paragraph, Default = true, StyleId = "Normal"
-            });
+            Styles = new W.Styles(NormalStyle());
             W.SectionProperties page = new W.SectionProperties(new W.PageSize { Width = 11906, Height = 16838 },
                 new W.PageMargin { Top = 1440, Bottom = 1440, Left = 1800, Right = 1800, Header = 851, Footer = 992, Gutter = 0 });
             AddSection(page, new[] { new W.Paragraph() }, null);
@@ -227,7 +229,7 @@ namespace Aspose.Words
             using (WordprocessingDocument word = WordprocessingDocument.Open(stream, false))
             {
                 MainDocumentPart main = word.MainDocumentPart;
-                Styles = main.StyleDefinitionsPart != null ? (W.Styles)main.StyleDefinitionsPart.Styles.CloneNode(true) : new Document().Styles;
+                Styles = main.StyleDefinitionsPart != null ? (W.Styles)main.StyleDefinitionsPart.Styles.CloneNode(true) : new W.Styles(NormalStyle());
                 // A paragraph whose properties hold a sectPr ends a section; the body's own sectPr ends the last.
                 List<OpenXmlElement> blocks = new List<OpenXmlElement>();
                 foreach (OpenXmlElement child in main.Document.Body.ChildElements)
@@ -251,6 +253,12 @@ namespace Aspose.Words
                 if (blocks.Count > 0 || !Sections.Any())
                     AddSection(new W.SectionProperties(), blocks, main);
             }
+        }
+
+        /// <summary>The default paragraph style, for a document that has none.</summary>
+        internal static W.Style NormalStyle()
+        {
+            return new W.Style(new W.StyleName { Val = "Normal" }, new W.PrimaryStyle()) { Type = W.StyleValues.Paragraph, Default = true, StyleId = "Normal" };
         }
 
         /// <summary>A section holds its body, then its headers and footers, then its sectPr.</summary>
@@ -317,9 +325,10 @@ namespace Aspose.Words
                 foreach (W.Paragraph heading in E.Descendants<W.Paragraph>().ToList())
                 {
                     int level = HeadingLevel(heading);
-                    if (level >= 1 && level <= 3 && Range.TextOf(heading).Length > 0)
+                    string text = Range.TextOf(heading);
+                    if (level >= 1 && level <= 3 && text.Length > 0)
                         last.InsertBeforeSelf(new W.Paragraph(new W.ParagraphProperties(new W.ParagraphStyleId { Val = "TOC" + level }),
-                            new W.Run(new W.Text(Range.TextOf(heading)) { Space = SpaceProcessingModeValues.Preserve })));
+                            new W.Run(new W.Text(text) { Space = SpaceProcessingModeValues.Preserve })));
                 }
             }
         }

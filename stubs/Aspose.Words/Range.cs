@@ -60,8 +60,7 @@ namespace Aspose.Words
         private int Find(Regex pattern, bool isForward, Action<List<W.Text>, Match> found)
         {
             int count = 0;
-            IEnumerable<W.Paragraph> paragraphs = node.E is W.Paragraph ? new[] { (W.Paragraph)node.E } : node.E.Descendants<W.Paragraph>();
-            foreach (W.Paragraph paragraph in paragraphs.ToList())
+            foreach (W.Paragraph paragraph in node.Paragraphs.ToList())
             {
                 List<W.Text> texts = Texts(paragraph);
                 List<Match> matches = pattern.Matches(string.Concat(texts.Select(t => t.Text))).Cast<Match>().Where(m => m.Length > 0).ToList();
