@@ -411,6 +411,8 @@ namespace DealOffice
                                 }
                             }
                         }
+                        // The [SP] table is filled; the tables after it are left as they are.
+                        break;
                     }
                 }
             }

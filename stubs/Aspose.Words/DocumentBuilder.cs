@@ -61,7 +61,12 @@ namespace Aspose.Words
 
         public ParagraphFormat ParagraphFormat
         {
-            get { return new ParagraphFormat(() => paragraph, document); }
+            get { return new ParagraphFormat(() => paragraph); }
+        }
+
+        public Paragraph CurrentParagraph
+        {
+            get { return (Paragraph)Node.Wrap(paragraph); }
         }
 
         public CellFormat CellFormat
@@ -379,12 +384,10 @@ namespace Aspose.Words
     public class ParagraphFormat
     {
         private readonly Func<W.Paragraph> paragraph;
-        private readonly Document document;
 
-        internal ParagraphFormat(Func<W.Paragraph> paragraph, Document document)
+        internal ParagraphFormat(Func<W.Paragraph> paragraph)
         {
             this.paragraph = paragraph;
-            this.document = document;
         }
 
         private W.ParagraphProperties Properties
@@ -399,37 +402,6 @@ namespace Aspose.Words
         public ParagraphAlignment Alignment
         {
             set { Format.Put(Properties, new W.Justification { Val = new W.JustificationValues(Format.Xml(value)) }); }
-        }
-
-        /// <summary>The paragraph's style, or the document's default paragraph style.</summary>
-        public Style Style
-        {
-            get
-            {
-                W.ParagraphStyleId id = Properties.ParagraphStyleId;
-                W.Style style = document.Styles.Elements<W.Style>().FirstOrDefault(s => id != null
-                    ? s.StyleId == id.Val.Value
-                    : s.Type != null && s.Type.Value == W.StyleValues.Paragraph && s.Default != null && s.Default.Value);
-                if (style == null)
-                    style = document.Styles.AppendChild(Document.NormalStyle());
-                return new Style(style);
-            }
-        }
-    }
-
-    public class Style
-    {
-        private readonly W.Style style;
-
-        internal Style(W.Style style)
-        {
-            this.style = style;
-        }
-
-        /// <summary>The style's font: a change reaches every paragraph in the style.</summary>
-        public Font Font
-        {
-            get { return new Font(() => style.StyleRunProperties ?? (style.StyleRunProperties = new W.StyleRunProperties())); }
         }
     }
 

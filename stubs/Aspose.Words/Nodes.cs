@@ -148,6 +148,12 @@ namespace Aspose.Words
             return newChild;
         }
 
+        public Node InsertBefore(Node newChild, Node refChild)
+        {
+            E.InsertBefore(newChild.E, refChild.E);
+            return newChild;
+        }
+
         public Node GetChild(NodeType nodeType, int index, bool isDeep)
         {
             return GetChildNodes(nodeType, isDeep).ElementAtOrDefault(index);
@@ -285,11 +291,6 @@ namespace Aspose.Words
         public Section FirstSection
         {
             get { return Sections.FirstOrDefault(); }
-        }
-
-        public Section LastSection
-        {
-            get { return Sections.LastOrDefault(); }
         }
 
         public void AppendDocument(Document srcDoc, ImportFormatMode importFormatMode)
@@ -525,7 +526,7 @@ namespace Aspose.Words
 
         public ParagraphFormat ParagraphFormat
         {
-            get { return new ParagraphFormat(() => (W.Paragraph)E, Document); }
+            get { return new ParagraphFormat(() => (W.Paragraph)E); }
         }
 
         public bool IsEndOfSection

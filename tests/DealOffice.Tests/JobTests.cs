@@ -60,13 +60,14 @@ namespace DealOffice.Tests
         [Fact]
         public void SpTableIsFilledFromTheSpCellWithRowsAddedAndMerged()
         {
-            word.Docx("sheet.doc", null, Table(new[] { "H1", "H2", "H3", "H4" }, new[] { "a", "b", "c", "d" }, new[] { "x", "[SP]", "", "" }));
+            word.Docx("sheet.doc", null, Table(new[] { "H1", "H2", "H3", "H4" }, new[] { "a", "b", "c", "d" }, new[] { "x", "[SP]", "", "" }), P("Signed"), Table(new[] { "s1", "s2", "s3", "s4" }));
             word.Start("KCBGFZGJ", "[Contents]\r\nAllSet=sheet\r\nTABLEROWS=2\r\nTABLECOLS=3\r\nMERGE=0,1,0,0\r\nCELLS=!m@2$a#b$3$4$5$6\r\n");
             Assert.Equal("0", word.Setting("wordCofig.ini", "FANKUI", "ERROR"));
             string[][] cells = word.Cells("out/sheet.doc");
             Assert.Equal(new[] { "x", "m2", "a|b", "3" }, cells[2]);
             Assert.Equal(new[] { "x", "4", "5", "6" }, cells[3]);
-            Assert.Equal(4, cells.Length);
+            Assert.Equal(new[] { "s1", "s2", "s3", "s4" }, cells[4]);
+            Assert.Equal(5, cells.Length);
             using (WordprocessingDocument sheet = word.Open("out/sheet.doc"))
             {
                 TableCell[] row = sheet.MainDocumentPart.Document.Body.Descendants<TableRow>().ElementAt(2).Elements<TableCell>().ToArray();

@@ -63,7 +63,10 @@ namespace DealOffice.Tests
                 Assert.Equal(new[] { "", "Intro", "", "Intro", "Text", "Contents end", "Part two" }, word.Paragraphs("report.docx"));
                 Assert.Equal(new[] { "continuous", "continuous" }, Kinds(saved));
                 SectionProperties first = saved.MainDocumentPart.Document.Body.Descendants<SectionProperties>().First();
-                Assert.Equal("Report", Text(((HeaderPart)saved.MainDocumentPart.GetPartById(first.GetFirstChild<HeaderReference>().Id)).Header));
+                Header header = ((HeaderPart)saved.MainDocumentPart.GetPartById(first.GetFirstChild<HeaderReference>().Id)).Header;
+                Assert.Equal("Report", Text(header));
+                Assert.Equal("18", header.Descendants<Run>().Single().RunProperties.FontSize.Val.Value);
+                Assert.Empty(saved.MainDocumentPart.StyleDefinitionsPart.Styles.Descendants<FontSize>());
                 Assert.Contains("PAGE", ((FooterPart)saved.MainDocumentPart.GetPartById(first.GetFirstChild<FooterReference>().Id)).Footer.InnerText);
                 Assert.Equal(1, first.GetFirstChild<PageNumberType>().Start.Value);
             }
@@ -99,19 +102,20 @@ namespace DealOffice.Tests
             library.Writeln(builder, "C");
             library.InsertSectionBreakNewPage(builder);
             library.WritelnCenter(builder, "Centre");
+            library.Writeln(builder, "D");
             library.TagReplace(document, new Hashtable { { "[K]", "key" } });
             LZDocumentBuilder inserted = library.GetDocumentBuilder();
             library.Writeln(inserted, "Inserted");
             library.InsertFile(document, "F", inserted);
             library.SaveFile(document);
-            Assert.Equal(new[] { "AB", "", "C", "", "x", "Inserted", "key", "Centre" }, word.Paragraphs("write.docx"));
+            Assert.Equal(new[] { "AB", "", "C", "", "Centre", "D", "x", "Inserted", "key" }, word.Paragraphs("write.docx"));
             using (WordprocessingDocument saved = word.Open("write.docx"))
             {
                 Paragraph[] paragraphs = saved.MainDocumentPart.Document.Body.Elements<Paragraph>().ToArray();
                 Assert.Single(paragraphs[0].Descendants<Break>(), b => b.Type == null);
                 Assert.Single(paragraphs[1].Descendants<Break>(), b => b.Type.Value == BreakValues.Page);
                 Assert.Equal(new[] { null, "continuous", "nextPage" }, Kinds(saved));
-                Assert.Equal(JustificationValues.Center, paragraphs.Last().ParagraphProperties.Justification.Val.Value);
+                Assert.Equal(JustificationValues.Center, paragraphs[4].ParagraphProperties.Justification.Val.Value);
             }
         }
     }

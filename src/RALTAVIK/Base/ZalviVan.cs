@@ -152,9 +152,10 @@ namespace RALTAVIK.Base
             run.Text = text;
             para.AppendChild(run);
             para.ParagraphFormat.Alignment = ParagraphAlignment.Center;
-            // The paragraph is added at the end of the last section's body, not at the builder's
-            // cursor. Text written afterwards through the builder can therefore land before it.
-            doc.LastSection.Body.AppendChild(para);
+            // The paragraph goes in before the one holding the builder's cursor, so that text
+            // written afterwards through the builder follows it.
+            Paragraph current = ((DocumentBuilder)(docB.GetDocumentBuilder())).CurrentParagraph;
+            current.ParentNode.InsertBefore(para, current);
         }
 
 
@@ -462,10 +463,7 @@ namespace RALTAVIK.Base
                 {
                     builder.MoveToHeaderFooter(HeaderFooterType.HeaderPrimary);
                     builder.ParagraphFormat.Alignment = ParagraphAlignment.Center;
-                    // This changes the font of the paragraph's style, not of the current run.
-                    // Every paragraph using that style, including the body, gets size 9 Times New
-                    // Roman.
-                    Font headerFont = builder.ParagraphFormat.Style.Font;
+                    Font headerFont = builder.Font;
                     headerFont.Size = 9;
                     headerFont.Name = "Times New Roman";
                     builder.Write(headerText);
