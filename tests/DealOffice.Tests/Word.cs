@@ -116,7 +116,7 @@ namespace DealOffice.Tests
                 return word.MainDocumentPart.Document.Body.Elements<Paragraph>().Select(Text).ToArray();
         }
 
-        /// <summary>The texts of the first table's cells, row by row, a cell's paragraphs joined by "|".</summary>
+        /// <summary>The texts of the body's table cells, row by row through the tables, a cell's paragraphs joined by "|".</summary>
         public string[][] Cells(string name)
         {
             using (WordprocessingDocument word = Open(name))
