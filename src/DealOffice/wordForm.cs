@@ -64,7 +64,7 @@ namespace DealOffice
             try
             {
                 //获取指定WORD模板
-                wordDocument = ((LZWordDocument)wordOperator.GetDocument(strFileName));
+                wordDocument = wordOperator.GetDocument(strFileName);
             }
             catch (Exception ex)
             {
@@ -149,7 +149,7 @@ namespace DealOffice
             try
             {
                 //获取指定WORD模板
-                wordDocument = ((LZWordDocument)wordOperator.GetDocument(strWordTemplatePath));
+                wordDocument = wordOperator.GetDocument(strWordTemplatePath);
             }
             catch (Exception ex)
             {
@@ -501,7 +501,7 @@ namespace DealOffice
             try
             {
                 //获取指定WORD模板
-                wordDocument = (LZWordDocument)wordOperator.GetDocument(strTemplateFile);
+                wordDocument = wordOperator.GetDocument(strTemplateFile);
                 lzBuilder = wordOperator.GetDocumentBuilder(wordDocument);
                 builder = (DocumentBuilder)lzBuilder.GetDocumentBuilder();
                 builder.CellFormat.Shading.BackgroundPatternColor = System.Drawing.Color.Red;
@@ -696,7 +696,7 @@ namespace DealOffice
             try
             {
                 //获取指定WORD模板
-                wordDocument = (LZWordDocument)wordOperator.GetDocument(strTxtTemplate);
+                wordDocument = wordOperator.GetDocument(strTxtTemplate);
                 lzBuilder = wordOperator.GetDocumentBuilder(wordDocument);
                 builder = (DocumentBuilder)lzBuilder.GetDocumentBuilder();
                 builder.Write(strText);

@@ -269,7 +269,7 @@ namespace RALTAVIK.Base
             {
                 // The section is still attached to docSrc after insertion, because its nodes are
                 // imported as copies. RemoveSection exists to drop it afterwards.
-                Section sec = ((Document)docSrc.GetDocment()).Sections[sectionIndex];
+                Section sec = srcDoc.Sections[sectionIndex];
                 // The tag is matched as "{name}" and case is ignored. nodeName goes into the regex
                 // unescaped, so regex metacharacters in it change what matches. Every occurrence
                 // is replaced, each one getting its own copy of the content.
@@ -289,7 +289,7 @@ namespace RALTAVIK.Base
             Document srcDoc = (Document)docSrc.GetDocment();
             if (srcDoc.Sections.Count > sectionIndex)
             {
-                Section sec = ((Document)docSrc.GetDocment()).Sections[sectionIndex];
+                Section sec = srcDoc.Sections[sectionIndex];
                 sec.Remove();
                 return true;
             }
