@@ -41,7 +41,7 @@ namespace DealOffice
         {
             // Values longer than the buffer are truncated. Missing keys return strDefault.
             StringBuilder temp = new StringBuilder(50000);
-            long i = GetPrivateProfileString(section, key, strDefault, temp, 50000, strIni);
+            GetPrivateProfileString(section, key, strDefault, temp, 50000, strIni);
             return temp.ToString();
         }
         private System.ComponentModel.IContainer components = null;
@@ -194,7 +194,6 @@ namespace DealOffice
                     string[] arryValue = strValue.Split(',');
                     for (int j = 0; j < arryValue.GetLength(0); j++)
                     {
-                        strValue = arryValue[j];
                         builder.MoveToCell(0, i, j, 0);
                         WriteTextWithScript(builder, arryValue[j]);
                     }
@@ -232,8 +231,6 @@ namespace DealOffice
                 // "#" marks a line break inside a cell and "$" separates cells.
                 strCells = strCells.Replace("#", "\r\n");
                 string[] arrayCells = strCells.Split('$');
-                string strTableTemplateFile = GetIniKeys("PATH", "TABLETEMPLATEPATH", m_strWordIni, "");
-                string strTableSaveFile = GetIniKeys("PATH", "TABLESAVEPATH", m_strWordIni, "");
                 string nRows = GetIniKeys("Contents", "TABLEROWS", m_strWordIni, "0");
                 string nCols = GetIniKeys("Contents", "TABLECOLS", m_strWordIni, "0");
                 string strMerges = GetIniKeys("Contents", "MERGE", m_strWordIni, "");

@@ -273,7 +273,7 @@ namespace RALTAVIK.Base
                 // The tag is matched as "{name}" and case is ignored. nodeName goes into the regex
                 // unescaped, so regex metacharacters in it change what matches. Every occurrence
                 // is replaced, each one getting its own copy of the content.
-                int count = dstDoc.Range.Replace(
+                dstDoc.Range.Replace(
                 new Regex(string.Format(@"\{{{0}\}}", nodeName), RegexOptions.IgnoreCase),
                 new InsertSectionHandler(docDst, sec), false);
                 return true;
@@ -352,7 +352,7 @@ namespace RALTAVIK.Base
             Aspose.Words.Document l_doc = ((Document)(doc.GetDocment()));
             // This always returns true, even when the tag does not occur, because the replace
             // count is ignored.
-            int count = l_doc.Range.Replace(
+            l_doc.Range.Replace(
             new Regex(string.Format(@"\{{{0}\}}", nodeName), RegexOptions.IgnoreCase),
             new InsertTableHandler(doc, dt, ht), false);
 
@@ -366,7 +366,7 @@ namespace RALTAVIK.Base
         {
 
             Document l_doc = ((Document)(doc.GetDocment()));
-            int count = l_doc.Range.Replace(
+            l_doc.Range.Replace(
             new Regex(string.Format(@"\{{{0}\}}", nodeName), RegexOptions.IgnoreCase),
             replaceCallBack, false);
 
@@ -379,7 +379,7 @@ namespace RALTAVIK.Base
         public bool InsertFile(LZWordDocument doc, string nodeName, string filePath)
         {
             Document l_doc = ((Document)(doc.GetDocment()));
-            int count = l_doc.Range.Replace(
+            l_doc.Range.Replace(
             new Regex(string.Format(@"\{{{0}\}}", nodeName), RegexOptions.IgnoreCase),
             new InsertFileHandler(doc, filePath), false);
             return true;
@@ -391,7 +391,7 @@ namespace RALTAVIK.Base
         public bool InsertFile(LZWordDocument doc, string nodeName, LZDocumentBuilder docB)
         {
             Document l_doc = ((Document)(doc.GetDocment()));
-            int count = l_doc.Range.Replace(
+            l_doc.Range.Replace(
             new Regex(string.Format(@"\{{{0}\}}", nodeName), RegexOptions.IgnoreCase),
             new InsertFileHandler(doc, ((DocumentBuilder)(docB.GetDocumentBuilder())).Document), false);
             return true;
@@ -722,8 +722,6 @@ namespace RALTAVIK.Base
                 m_Success = e.Match.Success;
                 if (e.Match.Success)
                 {
-                    //Match value 为 需要替换成内容的标识
-                    string str = e.Match.Value.Replace("{", "").Replace("}", "");
                     // Word文档节点
                     Aspose.Words.Paragraph para = (Aspose.Words.Paragraph)e.MatchNode.ParentNode;
                     if (m_dt.Rows.Count > 0)
@@ -971,16 +969,13 @@ namespace RALTAVIK.Base
                 m_Success = e.Match.Success;
                 if (e.Match.Success)
                 {
-                    //Match value 为 需要替换成内容的标识
-                    string str = e.Match.Value.Replace("{", "").Replace("}", "");
                     // Word文档节点
                     Aspose.Words.Paragraph para = (Aspose.Words.Paragraph)e.MatchNode.ParentNode;
                     // 插入的Word文件
                     if (srcDoc != null)
                     {
-                        Aspose.Words.Document doc = srcDoc;
                         //插入文档内容
-                        InsertDocument(para, doc);
+                        InsertDocument(para, srcDoc);
                     }
                     //移除当前的替换节行
                     para.Remove();
@@ -1021,8 +1016,6 @@ namespace RALTAVIK.Base
                 m_Success = e.Match.Success;
                 if (e.Match.Success)
                 {
-                    //Match value 为 需要替换成内容的标识
-                    string str = e.Match.Value.Replace("{", "").Replace("}", "");
                     // Word文档节点
                     Aspose.Words.Paragraph para = (Aspose.Words.Paragraph)e.MatchNode.ParentNode;
                     // 插入的Word文件
