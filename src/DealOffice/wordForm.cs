@@ -182,8 +182,8 @@ namespace DealOffice
                     {
                         //Clone the first row and insert the copy after it
                         Aspose.Words.Tables.Row sourceRow = tableTemp.FirstRow;
-                        Aspose.Words.Tables.Row headingRow = (Aspose.Words.Tables.Row)sourceRow.Clone(true);
-                        tableTemp.InsertAfter(headingRow, sourceRow);
+                        Aspose.Words.Tables.Row clonedRow = (Aspose.Words.Tables.Row)sourceRow.Clone(true);
+                        tableTemp.InsertAfter(clonedRow, sourceRow);
                     }
                 }
                 // Each borehole title is a key under Tables. Its comma-separated values go into
@@ -231,15 +231,15 @@ namespace DealOffice
                 // "#" marks a line break inside a cell and "$" separates cells.
                 strCells = strCells.Replace("#", "\r\n");
                 string[] arrayCells = strCells.Split('$');
-                string nRows = GetIniKeys("Contents", "TABLEROWS", m_strWordIni, "0");
-                string nCols = GetIniKeys("Contents", "TABLECOLS", m_strWordIni, "0");
+                string strRows = GetIniKeys("Contents", "TABLEROWS", m_strWordIni, "0");
+                string strCols = GetIniKeys("Contents", "TABLECOLS", m_strWordIni, "0");
                 string strMerges = GetIniKeys("Contents", "MERGE", m_strWordIni, "");
                 string[] arMerges = strMerges.Split('#');
 
                 // Missing keys default to "0", which gives no rows or columns. Non-numeric text
                 // throws FormatException.
-                int nRow = Convert.ToInt32(nRows);
-                int nCol = Convert.ToInt32(nCols);
+                int nRow = Convert.ToInt32(strRows);
+                int nCol = Convert.ToInt32(strCols);
                 int nCellLen = arrayCells.GetLength(0);
                 int nIndex = 0;
 
@@ -349,8 +349,8 @@ namespace DealOffice
                         {
                             //Clone the template row and insert the copy after it
                             Aspose.Words.Tables.Row sourceRow = tableTemp.Rows[lOffsetRow];
-                            Aspose.Words.Tables.Row headingRow = (Aspose.Words.Tables.Row)sourceRow.Clone(true);
-                            tableTemp.InsertAfter(headingRow, sourceRow);
+                            Aspose.Words.Tables.Row clonedRow = (Aspose.Words.Tables.Row)sourceRow.Clone(true);
+                            tableTemp.InsertAfter(clonedRow, sourceRow);
                         }
                     }
                     nIndex = 0;
@@ -768,11 +768,11 @@ namespace DealOffice
             string[] arMerges = strMerges.Split('#');
             string strTableTemplateFile = GetIniKeys("PATH", "TABLETEMPLATEPATH", m_strWordIni, "");
             string strTableSaveFile = GetIniKeys("PATH", "TABLESAVEPATH", m_strWordIni, "");
-            string nRows = GetIniKeys("Contents", "TABLEROWS", m_strWordIni, "0");
-            string nCols = GetIniKeys("Contents", "TABLECOLS", m_strWordIni, "0");
+            string strRows = GetIniKeys("Contents", "TABLEROWS", m_strWordIni, "0");
+            string strCols = GetIniKeys("Contents", "TABLECOLS", m_strWordIni, "0");
             string strTag = GetIniKeys("Contents", "TABLETAG", m_strWordIni, "0");
-            int nRow = Convert.ToInt32(nRows);
-            int nCol = Convert.ToInt32(nCols);
+            int nRow = Convert.ToInt32(strRows);
+            int nCol = Convert.ToInt32(strCols);
             int nCellLength = arrayCells.GetLength(0);
             int nIndex = 0;
 
